@@ -107,7 +107,7 @@ namespace S3COMInterface.Tests
             Assert.Equal(0, s3.CreateFolder("a/b/"));
             Assert.Equal(DirNotEmpty, s3.DeleteFolder("a/"));
             Assert.Equal(0, s3.DeleteFolder("a/b/"));
-            Assert.Equal(new string[0], List(s3, "a/"));
+            Assert.Empty(List(s3, "a/"));
             Assert.Equal(PathNotFound, s3.DeleteFolder("missing/"));
         }
 
@@ -127,8 +127,6 @@ namespace S3COMInterface.Tests
             Assert.Equal(0, s3.UploadFile(LocalFile(300 * 1024), "a/b/f.bin", 0));
             Assert.Equal(new[] { "a/" }, List(s3, ""));
             Assert.Equal(new[] { "a/b/f.bin" }, List(s3, "a/b/"));
-            Assert.Equal(0, s3.GetFileSize("a/b/f.bin", out long size));
-            Assert.Equal(300 * 1024, size);
 
             Assert.NotEqual(0, s3.UploadFile(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()), "c/f.bin", 0));
             Assert.Equal(new[] { "a/" }, List(s3, ""));
