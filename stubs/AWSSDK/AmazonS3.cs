@@ -3,6 +3,7 @@
 // version 4 (extern alias S3v4) and waited on; its S3 errors come back as this AmazonS3Exception.
 extern alias S3v4;
 using System;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Amazon.S3.Model;
@@ -55,11 +56,14 @@ namespace Amazon.S3
 
         public ListObjectsResponse ListObjects(ListObjectsRequest request)
         {
-            var v4Request = new V4.Model.ListObjectsRequest { BucketName = request.BucketName, Prefix = request.Prefix };
+            var v4Request = new V4.Model.ListObjectsRequest { BucketName = request.BucketName, Prefix = request.Prefix, Marker = request.Marker };
             var response = Wait(token => m_client.ListObjectsAsync(v4Request, token), request.Timeout);
+            var objects = (response.S3Objects ?? new()).ConvertAll(obj => new S3Object { Key = obj.Key, Size = obj.Size ?? 0 });
             return new ListObjectsResponse
             {
-                S3Objects = (response.S3Objects ?? new()).ConvertAll(obj => new S3Object { Key = obj.Key, Size = obj.Size ?? 0 })
+                S3Objects = objects,
+                IsTruncated = response.IsTruncated ?? false,
+                NextMarker = response.NextMarker ?? objects.LastOrDefault()?.Key
             };
         }
 

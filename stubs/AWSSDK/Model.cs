@@ -40,10 +40,17 @@ namespace Amazon.S3.Model
     public class ListObjectsRequest : S3Request<ListObjectsRequest>
     {
         public string Prefix { get; set; }
+        public string Marker { get; set; }
 
         public ListObjectsRequest WithPrefix(string prefix)
         {
             Prefix = prefix;
+            return this;
+        }
+
+        public ListObjectsRequest WithMarker(string marker)
+        {
+            Marker = marker;
             return this;
         }
     }
@@ -98,6 +105,12 @@ namespace Amazon.S3.Model
     public class ListObjectsResponse : S3Response
     {
         public List<S3Object> S3Objects { get; set; }
+        public bool IsTruncated { get; set; }
+
+        /// <summary>
+        /// The key that the next page starts after: the server's, else the last key of this page.
+        /// </summary>
+        public string NextMarker { get; set; }
     }
 
     /// <summary>

@@ -164,8 +164,8 @@ namespace S3COMInterface.Tests
         public void GetFileSizeOfMissingKeyIsFileNotFound()
         {
             S3Interface s3 = Connect();
-            Assert.Equal(0, s3.UploadFile(LocalFile(1234), "f.bin", 0));
-            Assert.Equal(0, s3.GetFileSize("f.bin", out long size));
+            Assert.Equal(0, s3.UploadFile(LocalFile(1234), "a/b/f.bin", 0));
+            Assert.Equal(0, s3.GetFileSize("a/b/f.bin", out long size));
             Assert.Equal(1234, size);
             Assert.Equal(FileNotFound, s3.GetFileSize("missing.bin", out size));
         }
@@ -175,11 +175,11 @@ namespace S3COMInterface.Tests
         {
             S3Interface root = Connect();
             S3Interface other = Connect();
-            Assert.Equal(0, root.CreateFolder("a/"));
-            Assert.Equal(0, other.CreateFolder("b/"));
+            Assert.Equal(0, root.CreateFolder("a/b/c/"));
+            Assert.Equal(0, other.CreateFolder("b/c/d/"));
 
             Assert.Equal(0, root.DeleteAll());
-            Assert.Empty(List(root, ""));
+            Assert.Empty(List(root, "a/b/"));
             Assert.Equal(unchecked((int)S3ErrorCode.NoSuchBucket), other.List("", out string[] keys));
         }
 
@@ -188,7 +188,9 @@ namespace S3COMInterface.Tests
         {
             var translator = new S3ErrorCodeTranslator();
             Assert.Equal(unchecked((int)S3ErrorCode.SlowDown), translator.Translate(new AmazonS3Exception("", null, "SlowDown")));
-            Assert.Equal((int)S3ErrorCode.Unknown, translator.Translate(new AmazonS3Exception("", null, "NoSuchUpload")));
+            int unknown = translator.Translate(new AmazonS3Exception("", null, "NoSuchUpload"));
+            Assert.Equal(unchecked((int)S3ErrorCode.Unknown), unknown);
+            Assert.True(unknown < 0);
         }
     }
 }
